@@ -212,7 +212,7 @@ internal sealed class MainForm : Form
         // Without a config file every setting keeps its default, which includes a non-HTTPS
         // manifest URL that selects the local manifest.
         if (!File.Exists(path)) return new LauncherConfig();
-        await using var stream = File.OpenRead(path);
+        using var stream = File.OpenRead(path);
         // A JSON file containing only null deserializes to null, which falls back to defaults.
         return await JsonSerializer.DeserializeAsync<LauncherConfig>(stream, JsonOptions(), _shutdown.Token) ?? new LauncherConfig();
     }
@@ -313,7 +313,7 @@ internal sealed class MainForm : Form
             // A size mismatch counts as modified without hashing, which saves reading large
             // altered files in full.
             if (info.Length != item.Size) { result.Modified.Add(item.Path); continue; }
-            await using var input = new FileStream(target, FileMode.Open, FileAccess.Read, FileShare.Read, 1024 * 1024, FileOptions.Asynchronous | FileOptions.SequentialScan);
+            using var input = new FileStream(target, FileMode.Open, FileAccess.Read, FileShare.Read, 1024 * 1024, FileOptions.Asynchronous | FileOptions.SequentialScan);
             var hash = Convert.ToHexString(await SHA256.HashDataAsync(input, token));
             if (!hash.Equals(item.Sha256, StringComparison.OrdinalIgnoreCase)) result.Modified.Add(item.Path);
             // Checked counts every file that was hashed, matching or not; missing and wrong-size
@@ -340,12 +340,12 @@ internal sealed class MainForm : Form
             var url = _config.PatchBaseUrl.TrimEnd('/') + "/" + escaped;
             var staged = SafePath(staging, item.Path);
             Directory.CreateDirectory(Path.GetDirectoryName(staged)!);
-            await using (var input = await _http.GetStreamAsync(url, token))
-            await using (var output = new FileStream(staged, FileMode.Create, FileAccess.Write, FileShare.None, 1024 * 1024, true))
+            using (var input = await _http.GetStreamAsync(url, token))
+            using (var output = new FileStream(staged, FileMode.Create, FileAccess.Write, FileShare.None, 1024 * 1024, true))
                 await input.CopyToAsync(output, token);
             // The download is hashed in the staging folder before it replaces anything; a bad hash
             // throws and ends the whole repair, leaving the game folder's copy untouched.
-            await using (var check = File.OpenRead(staged))
+            using (var check = File.OpenRead(staged))
             {
                 var hash = Convert.ToHexString(await SHA256.HashDataAsync(check, token));
                 if (!hash.Equals(item.Sha256, StringComparison.OrdinalIgnoreCase))
