@@ -431,7 +431,8 @@ internal sealed class MainForm : Form
                 return true;
             }, IntPtr.Zero);
 
-            await Task.Delay(250, token);
+            // Not resumed on the UI thread, whose message loop ends when the form closes.
+            await Task.Delay(250, token).ConfigureAwait(false);
         }
     }
 
