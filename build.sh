@@ -1,9 +1,10 @@
 #!/usr/bin/env bash
-# Installs what the launcher needs on a new Debian machine (Mono, Xvfb, openssl; NuGet packages
-# through the restore) and builds the launcher and its tests. test.sh and start.sh call it.
+# Installs what the launcher needs on a new Debian machine (Mono, Xvfb, openssl, gcc and X11;
+# NuGet packages through the restore), builds the launcher and its tests, and puts the user32
+# stand-in and the game client stand-in into both launcher folders. test.sh and start.sh call it.
 set -euo pipefail
 cd "$(dirname "$0")"
-packages=(mono-devel libgdiplus xvfb xauth ca-certificates-mono openssl)
+packages=(mono-devel libgdiplus xvfb xauth ca-certificates-mono openssl gcc libx11-dev x11-utils)
 missing=$(for p in "${packages[@]}"; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
 if [ -n "$missing" ]; then
   sudo=$([ "$(id -u)" = 0 ] || echo sudo)
@@ -11,3 +12,7 @@ if [ -n "$missing" ]; then
   $sudo env DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null
 fi
 dotnet build tests/DorbeVexLauncher.Tests -nologo -v q
+for out in src/bin/Debug/net48 tests/DorbeVexLauncher.Tests/bin/Debug/net48; do
+  gcc -shared -fPIC -o "$out/libuser32.so" stubs/user32.c -lX11
+  cp stubs/game-client.sh "$out/"
+done

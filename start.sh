@@ -25,7 +25,9 @@ cat > "$game/launcher-config.json" <<JSON
   "DiscordUrl": "https://discord.example/dorbevex",
   "ManifestUrl": "https://localhost:$port/integrity-manifest.json",
   "ManifestSignatureUrl": "https://localhost:$port/integrity-manifest.sig",
-  "PatchBaseUrl": "https://localhost:$port/patch"
+  "PatchBaseUrl": "https://localhost:$port/patch",
+  "GameExecutable": "game-client.sh",
+  "GameArguments": "--server dorbevex --lang pt"
 }
 JSON
 stubs/patch-server.sh "$served" "$port" &
