@@ -1,10 +1,11 @@
 #!/usr/bin/env bash
 # Installs what the launcher needs on a new Debian machine (Mono, Xvfb, openssl, gcc and X11;
-# NuGet packages through the restore), builds the launcher and its tests, and puts the user32
-# stand-in and the game client stand-in into both launcher folders. test.sh and start.sh call it.
+# NuGet packages through the restore), builds the launcher and its tests, puts the user32 stand-in
+# and the game client stand-in into both launcher folders and builds the shell stand-in.
+# test.sh and start.sh call it.
 set -euo pipefail
 cd "$(dirname "$0")"
-packages=(mono-devel libgdiplus xvfb xauth ca-certificates-mono openssl gcc libx11-dev x11-utils)
+packages=(mono-devel libgdiplus xvfb xauth ca-certificates-mono openssl gcc libx11-dev x11-utils xdg-utils)
 missing=$(for p in "${packages[@]}"; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
 if [ -n "$missing" ]; then
   sudo=$([ "$(id -u)" = 0 ] || echo sudo)
@@ -16,3 +17,4 @@ for out in src/bin/Debug/net48 tests/DorbeVexLauncher.Tests/bin/Debug/net48; do
   gcc -shared -fPIC -o "$out/libuser32.so" stubs/user32.c -lX11
   cp stubs/game-client.sh "$out/"
 done
+mkdir -p stubs/bin && gcc -shared -fPIC -o stubs/bin/libshellopen.so stubs/shell-open.c -ldl

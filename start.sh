@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Builds the launcher, lays out a game folder outside the source tree (the build output, a few
 # game data files to repair and a launcher-config.json), starts the patch server stand-in on
-# localhost for them and starts the launcher; the server stops when the launcher exits.
+# localhost for them and starts the launcher with the shell and browser stand-ins; the server
+# stops when the launcher exits.
 set -euo pipefail
 cd "$(dirname "$0")"
 ./build.sh
@@ -34,6 +35,9 @@ stubs/patch-server.sh "$served" "$port" &
 server=$!
 trap 'kill $server' EXIT
 until (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; do sleep 0.2; done
-echo "Game folder: $game"
+# SITE and DISCORD reach the stand-in browser through the shell stand-in.
+export BROWSER=$PWD/stubs/browser.sh BROWSER_LOG=$game/opened-urls.txt
+launch=(env LD_PRELOAD="$PWD/stubs/bin/libshellopen.so" mono DorbeVexLauncher.exe)
+echo "Game folder: $game; links opened with SITE and DISCORD are recorded in $BROWSER_LOG"
 cd "$game"
-if [ -n "${DISPLAY:-}" ]; then mono DorbeVexLauncher.exe; else xvfb-run -a mono DorbeVexLauncher.exe; fi
+if [ -n "${DISPLAY:-}" ]; then "${launch[@]}"; else xvfb-run -a "${launch[@]}"; fi

@@ -6,7 +6,9 @@ cd "$(dirname "$0")"
 ./build.sh || { echo "0 passed, 1 failed"; exit 1; }
 runner=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 log=$(mktemp)
-(cd tests/DorbeVexLauncher.Tests/bin/Debug/net48 && xvfb-run -a mono "$runner" DorbeVexLauncher.Tests.dll -noshadow) 2>&1 | tee "$log"
+export BROWSER=$PWD/stubs/browser.sh BROWSER_LOG=$PWD/stubs/bin/opened-urls.txt
+(cd tests/DorbeVexLauncher.Tests/bin/Debug/net48 &&
+  xvfb-run -a env LD_PRELOAD="$OLDPWD/stubs/bin/libshellopen.so" mono "$runner" DorbeVexLauncher.Tests.dll -noshadow) 2>&1 | tee "$log"
 read -r total errors failed skipped < <(sed -nE 's/.*Total: ([0-9]+), Errors: ([0-9]+), Failed: ([0-9]+), Skipped: ([0-9]+).*/\1 \2 \3 \4/p' "$log")
 rm -f "$log"
 if [ -z "${total:-}" ]; then echo "0 passed, 1 failed"; exit 1; fi
