@@ -6,7 +6,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 packages=(mono-devel libgdiplus xvfb xauth ca-certificates-mono openssl gcc libx11-dev x11-utils xdg-utils)
-missing=$(for p in "${packages[@]}"; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
+missing=$(for p in "${packages[@]}"; do dpkg-query -W -f '${Status}\n' "$p" 2>/dev/null | grep -q " installed" || echo "$p"; done)
 if [ -n "$missing" ]; then
   sudo=$([ "$(id -u)" = 0 ] || echo sudo)
   $sudo apt-get update -qq
