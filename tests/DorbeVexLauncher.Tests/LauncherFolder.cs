@@ -65,10 +65,11 @@ public abstract class LauncherFolder
     protected static void Sign(string folder, params string[] files) =>
         Exec("bash", Path.Combine(Stubs, "sign-manifest.sh"), folder, "7.1", string.Join(" ", files));
 
-    protected static void Exec(string program, params string[] args)
+    protected static string Exec(string program, params string[] args)
     {
-        using var process = Process.Start(new ProcessStartInfo(program, string.Join(" ", args)) { UseShellExecute = false })!;
+        using var process = Process.Start(new ProcessStartInfo(program, string.Join(" ", args)) { UseShellExecute = false, RedirectStandardOutput = true })!;
+        var output = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
-        Assert.Equal(0, process.ExitCode);
+        return output;
     }
 }

@@ -18,7 +18,7 @@ public class PlayTests : LauncherFolder
             Assert.Contains("with: --server dorbevex --lang pt", CommandLine(game));
             var mapState = "";
             for (var tries = 0; tries < 50 && !mapState.Contains("IsUnMapped"); tries++, Thread.Sleep(100))
-                mapState = Output("xwininfo", "-name", "\"FroggoClient debug console\"");
+                mapState = Exec("xwininfo", "-name", "\"FroggoClient debug console\"");
             Assert.Contains("IsUnMapped", mapState);
         }
         finally { game.Kill(); }
@@ -76,13 +76,5 @@ public class PlayTests : LauncherFolder
     {
         try { return File.ReadAllText($"/proc/{process.Id}/cmdline"); }
         catch (IOException) { return ""; }
-    }
-
-    private static string Output(string program, params string[] args)
-    {
-        using var process = Process.Start(new ProcessStartInfo(program, string.Join(" ", args)) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true })!;
-        var output = process.StandardOutput.ReadToEnd();
-        process.WaitForExit();
-        return output;
     }
 }
