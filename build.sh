@@ -13,8 +13,9 @@ if [ -n "$missing" ]; then
   $sudo env DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null
 fi
 dotnet build tests/DorbeVexLauncher.Tests -nologo -v q
+mkdir -p stubs/bin
+gcc -shared -fPIC -o stubs/bin/libuser32.so stubs/user32.c -lX11
+gcc -shared -fPIC -o stubs/bin/libshellopen.so stubs/shell-open.c -ldl
 for out in src/bin/Debug/net48 tests/DorbeVexLauncher.Tests/bin/Debug/net48; do
-  gcc -shared -fPIC -o "$out/libuser32.so" stubs/user32.c -lX11
-  cp stubs/game-client.sh "$out/"
+  cp stubs/bin/libuser32.so stubs/game-client.sh "$out/"
 done
-mkdir -p stubs/bin && gcc -shared -fPIC -o stubs/bin/libshellopen.so stubs/shell-open.c -ldl
