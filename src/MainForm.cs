@@ -478,9 +478,11 @@ internal sealed class MainForm : Form
         var name = asm.GetManifestResourceNames().FirstOrDefault(n => n.EndsWith(suffix, StringComparison.OrdinalIgnoreCase));
         if (name is null) return null;
         using var stream = asm.GetManifestResourceStream(name);
+        if (stream is null) return null;
         // Image.FromStream needs its stream to stay open, so a clone is returned before the stream
-        // is disposed.
-        return stream is null ? null : Image.FromStream(stream).Clone() as Image;
+        // and the original image are disposed.
+        using var image = Image.FromStream(stream);
+        return image.Clone() as Image;
     }
 
     /// <summary>
