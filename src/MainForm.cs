@@ -77,7 +77,7 @@ internal sealed class MainForm : Form
         if (ClientRectangle.Width <= 0 || ClientRectangle.Height <= 0) return;
         using var gradient = new System.Drawing.Drawing2D.LinearGradientBrush(ClientRectangle, Color.FromArgb(4, 10, 24), Color.FromArgb(14, 34, 66), 22F);
         e.Graphics.FillRectangle(gradient, ClientRectangle);
-        using var glow = new SolidBrush(Color.FromArgb(24, 221, 176, 74));
+        using var glow = new SolidBrush(Color.FromArgb(24, Gold));
         e.Graphics.FillEllipse(glow, Width / 2 - 310, -220, 620, 620);
     }
 
