@@ -10,7 +10,7 @@ internal sealed class MainForm : Form
 {
     private static readonly Color Navy = Color.FromArgb(6, 14, 32);
     private static readonly Color PanelNavy = Color.FromArgb(14, 28, 54);
-    private static readonly Color PanelNavy2 = Color.FromArgb(21, 42, 78);
+    private static readonly Color ButtonNavy = Color.FromArgb(21, 42, 78);
     private static readonly Color Gold = Color.FromArgb(221, 176, 74);
     private static readonly Color PaleGold = Color.FromArgb(249, 224, 161);
     private static readonly Color Ice = Color.FromArgb(190, 222, 255);
@@ -170,7 +170,7 @@ internal sealed class MainForm : Form
         button.Cursor = Cursors.Hand;
         button.FlatAppearance.BorderSize = 1;
         button.FlatAppearance.BorderColor = primary ? Gold : Color.FromArgb(81, 107, 146);
-        button.BackColor = primary ? Color.FromArgb(35, 78, 130) : PanelNavy2;
+        button.BackColor = primary ? Color.FromArgb(35, 78, 130) : ButtonNavy;
         button.ForeColor = primary ? PaleGold : Color.FromArgb(205, 218, 237);
         button.Font = new Font("Segoe UI Semibold", primary ? 13F : 7.8F, primary ? FontStyle.Bold : FontStyle.Regular);
     }
